@@ -1,4 +1,6 @@
 using C1.WPF.DataGrid;
+using DataGridBeginningEditEventArgs = C1.WPF.DataGrid.DataGridBeginningEditEventArgs;
+using DataGridCell = C1.WPF.DataGrid.DataGridCell;
 using Microsoft.Win32;
 using PhonebookServer.DataAPI;
 using PhonebookServer.Lang;
