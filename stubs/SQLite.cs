@@ -1,6 +1,7 @@
 // Stand-in for System.Data.SQLite, whose served build loads a paid add-on on SetPassword and
 // ChangePassword and throws. These classes hand on to Microsoft.Data.Sqlite (with the system's
-// libsqlite3). Passwords are taken and ignored: the database file stays unencrypted.
+// libsqlite3). Passwords are taken and ignored: the database file stays unencrypted. As in
+// System.Data.SQLite, connections are not pooled, so Close ends what a connection left open.
 using System;
 using Microsoft.Data.Sqlite;
 
@@ -14,6 +15,12 @@ namespace System.Data.SQLite
 
         public SQLiteConnection(string connectionString) : base(connectionString)
         {
+        }
+
+        public override string ConnectionString
+        {
+            get { return base.ConnectionString; }
+            set { base.ConnectionString = new SqliteConnectionStringBuilder(value) { Pooling = false }.ToString(); }
         }
 
         public void SetPassword(string password)

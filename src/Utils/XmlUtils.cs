@@ -103,7 +103,8 @@ namespace PhonebookServer.Utils
 
         /// <summary>
         /// The flag is not read; the bool only separates this overload, which reads Directory
-        /// elements with nested Contacts, from the one above.
+        /// elements with nested Entry contacts, as CreateAllDirectory writes them, from the one
+        /// above.
         /// </summary>
         public SylaraIPPhoneDirectoryList GetContacts(bool IsRootDirectory)
         {
@@ -133,10 +134,10 @@ namespace PhonebookServer.Utils
                         if (sonNode.Name != null && sonNode.Name == "prompt")
                             entry.Prompt = sonNode.InnerText.ToString();
                         // A new entry is built for every child, but it is added only when the
-                        // child is a Contacts element, so each Contacts element gives exactly one
+                        // child is an Entry element, so each Entry element gives exactly one
                         // contact.
                         DirectoryEntry de = new DirectoryEntry();
-                        if (sonNode.Name != null && sonNode.Name == "Contacts")
+                        if (sonNode.Name != null && sonNode.Name == "Entry")
                         {
                             foreach (var cn in sonNode.ChildNodes)
                             {
@@ -162,7 +163,7 @@ namespace PhonebookServer.Utils
                             entries.Add(de);
                         }
                         // The array is rebuilt after every child, so it ends up holding all
-                        // Contacts found in this Directory, in document order.
+                        // Entry contacts found in this Directory, in document order.
                         entry.DirectoryEntries = entries.ToArray();
                     }
                     contactList.Add(entry);
