@@ -34,11 +34,15 @@ namespace PhonebookServer.NamedPipes.CommPipe
         {
             try
             {
+                // While one client is served, a second instance of the pipe waits for the next, so
+                // that a client never finds the pipe missing between two others.
+                NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2);
                 while (true)
                 {
-                    using (NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1))
+                    pipe.WaitForConnection();
+                    NamedPipeServerStream next = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2);
+                    using (pipe)
                     {
-                        pipe.WaitForConnection();
                         try
                         {
                             Serve(pipe);
@@ -49,6 +53,7 @@ namespace PhonebookServer.NamedPipes.CommPipe
                             Logger.Trace("CmdLog", "Pipe client failed: " + e, LogType.ERROR);
                         }
                     }
+                    pipe = next;
                 }
             }
             catch (Exception e)
