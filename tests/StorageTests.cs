@@ -8,6 +8,7 @@ using System.Threading;
 using PhonebookServer.DataAPI;
 using PhonebookServer.Database;
 using PhonebookServer.HttpServer;
+using PhonebookServer.Utils;
 using Xunit;
 
 namespace PhonebookServer.Tests
@@ -191,6 +192,32 @@ namespace PhonebookServer.Tests
 
             LogInfoHandler.DeleteAllLogs();
             Assert.Empty(LogInfoHandler.GetLogInfos());
+        }
+
+        private static List<string> Snapshot()
+        {
+            PhonebookHandler handler = new PhonebookHandler();
+            return handler.GetDirectorys(true).Select(d => d.Id + " " + d.Pid + " " + d.Prompt + ": "
+                + string.Join(", ", (handler.GetContacts(d.Id) ?? new List<DirectoryEntry>()).Select(c => c.Name + " " + c.Telephone + " " + c.Mobile + " " + c.Ring).OrderBy(c => c))).ToList();
+        }
+
+        [Fact]
+        public void ADirectoryExportImportsBackIntoAnEmptyPhoneBook()
+        {
+            int sales = AddDirectory(0, "Sales");
+            int east = AddDirectory(sales, "East");
+            AddDirectory(0, "Empty");
+            handler.AddContacts(new List<DirectoryEntry> { Contact(sales, "Sam", "300", "139"), Contact(east, "Eve", "301"), Contact(east, "Evan", "302") });
+            List<string> exported = Snapshot();
+            string file = Path.Combine(Path.GetTempPath(), "phonebook-export-" + Guid.NewGuid().ToString("N") + ".xml");
+
+            // As the phone book page's ExportDir and then ImportDir.
+            XmlUtils.CreateAllDirectory(handler.GetDirectorys(true)).Save(file);
+            TestDatabase.Create();
+            Assert.True(new PhonebookHandler().AddAllDirectorys(new XmlUtils(file).GetContacts(true)));
+            File.Delete(file);
+
+            Assert.Equal(exported, Snapshot());
         }
     }
 }
