@@ -114,6 +114,11 @@ namespace PhonebookServer.Tests
                 Assert.Equal(1, (int)page["count"]);
                 Assert.Equal("303", (string)page["list"].Single()["Telephone"]);
                 Assert.Equal("1", Ask(pipe, entries, "CountAllContacts", sales));
+
+                Assert.Equal("True", Ask(pipe, dirs, "UpdateDirectory", east, "West"));
+                Assert.Equal("West", (string)Data(Ask(pipe, dirs, "GetDirectoriesByPage", 0, sales))["Item2"].Single()["Prompt"]);
+                Assert.Equal("True", Ask(pipe, dirs, "RemoveDirectories", sales.ToString()));
+                Assert.Equal(500, JsonConvert.DeserializeObject<CmdResponse>(Ask(pipe, dirs, "GetDirectoriesByPage", 0, 0)).StatusCode);
             }
 
             using (NamedPipeClientStream second = Connect())
