@@ -223,10 +223,16 @@ namespace PhonebookServer.Tests
         }
 
         [Fact]
-        public void UnknownPathsAreNotFoundAndStopFreesThePort()
+        public void UnknownPathsAreNotFoundBadRequestsRefusedAndStopFreesThePort()
         {
             string answer;
             Assert.Equal(HttpStatusCode.NotFound, Send(baseUri + "Sales.xml", null, out answer));
+            using (TcpClient raw = new TcpClient("127.0.0.1", server.Port))
+            {
+                byte[] request = Encoding.ASCII.GetBytes("HELLO\r\n\r\n");
+                raw.GetStream().Write(request, 0, request.Length);
+                Assert.StartsWith("HTTP/1.1 400 ", new StreamReader(raw.GetStream()).ReadLine());
+            }
             Assert.Equal("http://127.0.0.1:" + server.Port + "/", server.ServerUri.ToString());
 
             server.Stop();
