@@ -14,7 +14,7 @@ namespace C1.WPF.DataGrid
     public class C1DataGrid : WpfControls.DataGrid
     {
         /// <summary>
-        /// Raised when a new row's edit is committed; setting Cancel keeps the row from being committed.
+        /// Raised when a new row's edit is committed; setting Cancel drops the row.
         /// </summary>
         public event EventHandler<DataGridEndingNewRowEventArgs> CommittingNewRow;
 
@@ -56,7 +56,12 @@ namespace C1.WPF.DataGrid
             {
                 DataGridEndingNewRowEventArgs args = new DataGridEndingNewRowEventArgs(new DataGridRow(e.Row.Item));
                 CommittingNewRow?.Invoke(this, args);
-                e.Cancel = args.Cancel;
+                // A cancelled new row is dropped, once WPF has finished ending this edit.
+                if (args.Cancel)
+                {
+                    e.Cancel = true;
+                    Dispatcher.BeginInvoke(new Action(() => CancelEdit(WpfControls.DataGridEditingUnit.Row)), DispatcherPriority.Background);
+                }
             }
         }
     }
