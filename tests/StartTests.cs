@@ -18,8 +18,7 @@ namespace PhonebookServer.Tests
         public void TheSettingsHoldEveryKeyThatTheProgramReadsOrWrites()
         {
             // App.config, copied as PhonebookServer.exe.config, the file ConfigUtil.SetAppConfig writes.
-            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = "PhonebookServer.exe.config" };
-            KeyValueConfigurationCollection settings = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).AppSettings.Settings;
+            KeyValueConfigurationCollection settings = TestDatabase.ProgramSettings();
             foreach (string key in new[] { "DB_NAME", "DB_PATH", "DB_VER", "CREATE_TIME", "DB_INITED", "LANGUAGE", "SYS_VER", "PORT", "USN", "PSW" })
                 Assert.NotNull(settings[key]);
             Assert.StartsWith("/", settings["DB_PATH"].Value);

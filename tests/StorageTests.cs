@@ -74,8 +74,7 @@ namespace PhonebookServer.Tests
             }
 
             // The flag that the next start reads, in the program's own settings file.
-            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = "PhonebookServer.exe.config" };
-            KeyValueConfigurationCollection settings = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).AppSettings.Settings;
+            KeyValueConfigurationCollection settings = TestDatabase.ProgramSettings();
             Assert.Equal("true", settings["DB_INITED"].Value);
             Assert.Equal("2", settings["DB_VER"].Value);
         }

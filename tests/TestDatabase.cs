@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.IO;
 using PhonebookServer.Database;
 using PhonebookServer.Log;
@@ -34,6 +35,15 @@ namespace PhonebookServer.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(SQLiteConfig.DB_FILE));
             File.Delete(SQLiteConfig.DB_FILE);
             new SQLiteManager().OnCreate();
+        }
+
+        /// <summary>
+        /// The program's settings file, PhonebookServer.exe.config, as ConfigUtil.SetAppConfig opens it.
+        /// </summary>
+        public static KeyValueConfigurationCollection ProgramSettings()
+        {
+            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = "PhonebookServer.exe.config" };
+            return ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).AppSettings.Settings;
         }
     }
 }

@@ -36,10 +36,8 @@ namespace PhonebookServer.Database
             List<SQLiteParameter> parameters = new List<SQLiteParameter>();
             foreach (KeyValuePair<String, object> kv in dic)
             {
-                String name = "@v" + parameters.Count;
                 columns.Add("`" + kv.Key + "`");
-                names.Add(name);
-                parameters.Add(new SQLiteParameter(name, kv.Value));
+                names.Add(AddParameter(parameters, kv.Value));
             }
             Execute(String.Format("INSERT INTO `{0}` ({1}) VALUES ({2});", tableName, String.Join(", ", columns), String.Join(", ", names)), parameters);
         }
@@ -59,12 +57,18 @@ namespace PhonebookServer.Database
         {
             List<String> assignments = new List<String>();
             foreach (KeyValuePair<String, object> kv in dic)
-            {
-                String name = "@v" + parameters.Count;
-                assignments.Add("`" + kv.Key + "` = " + name);
-                parameters.Add(new SQLiteParameter(name, kv.Value));
-            }
+                assignments.Add("`" + kv.Key + "` = " + AddParameter(parameters, kv.Value));
             return assignments;
+        }
+
+        /// <summary>
+        /// Adds the value as the next numbered parameter and returns that parameter's name.
+        /// </summary>
+        private static String AddParameter(List<SQLiteParameter> parameters, object value)
+        {
+            String name = "@v" + parameters.Count;
+            parameters.Add(new SQLiteParameter(name, value));
+            return name;
         }
 
         public void Execute(String sql)
