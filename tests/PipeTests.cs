@@ -94,7 +94,9 @@ namespace PhonebookServer.Tests
                 JToken subs = Data(Ask(pipe, dirs, "GetDirectoriesByPage", 0, sales));
                 Assert.Equal(1, (int)subs["Item1"]);
                 int east = (int)subs["Item2"].Single()["Id"];
-                Assert.Equal("1", Ask(pipe, dirs, "CountSubDirectories", sales));
+                Assert.Equal("True", Ask(pipe, dirs, "AddDirectory", east, "North"));
+                Assert.Equal("2", Ask(pipe, dirs, "CountSubDirectories", sales));
+                Assert.Equal("1", Ask(pipe, dirs, "CountSubDirectories", east));
 
                 string json = JsonConvert.SerializeObject(new[]
                 {

@@ -29,15 +29,15 @@ namespace PhonebookServer.Handler
         }
 
         /// <summary>
-        /// Returns null rather than an empty list when there are no directories or dirId is not in
-        /// the list GetDirectorys returns; the directory dirId itself is never included.
+        /// Returns null rather than an empty list when there are no directories or dirId is not
+        /// found at any depth; the directory dirId itself is never included.
         /// </summary>
         public PhonebookServer.DataAPI.SylaraIPPhoneDirectoryList GetAllSubDirectories(int dirId)
         {
             PhonebookServer.DataAPI.SylaraIPPhoneDirectoryList dirList = _pBookHandler.GetDirectorys();
             if (dirList == null || dirList.Count == 0) return null;
 
-            SylaraIPPhoneDirectory rootDir = dirList.FirstOrDefault(d => d.Id == dirId);
+            SylaraIPPhoneDirectory rootDir = _pBookHandler.FindDirectoryById(dirId, dirList);
             if (rootDir == null) return null;
 
             SylaraIPPhoneDirectoryList subDirList = new SylaraIPPhoneDirectoryList();
