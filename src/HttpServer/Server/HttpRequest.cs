@@ -29,8 +29,6 @@ namespace PhonebookServer.HttpServer.Server
         /// </summary>
         public string Path { get; private set; }
 
-        public UriQuery Query { get; private set; }
-
         /// <summary>
         /// Header names are matched ignoring case.
         /// </summary>
@@ -79,7 +77,6 @@ namespace PhonebookServer.HttpServer.Server
             request.Method = parts[0].ToUpperInvariant();
             int queryStart = parts[1].IndexOf('?');
             request.Path = UrlEncoding.Decode(queryStart < 0 ? parts[1] : parts[1].Substring(0, queryStart));
-            request.Query = new UriQuery(queryStart < 0 ? string.Empty : parts[1].Substring(queryStart + 1));
 
             for (string line = ReadLine(stream); !string.IsNullOrEmpty(line); line = ReadLine(stream))
             {
