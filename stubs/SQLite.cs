@@ -1,6 +1,6 @@
 // Stand-in for System.Data.SQLite, whose served build loads a paid add-on on SetPassword and
 // ChangePassword and throws. These classes hand on to Microsoft.Data.Sqlite (with the system's
-// libsqlite3). Passwords are taken and ignored: the database file stays unencrypted. As in
+// libsqlite3, or on Windows the sqlite3.dll that Stubs.csproj copies). Passwords are taken and ignored: the database file stays unencrypted. As in
 // System.Data.SQLite, connections are not pooled, so Close ends what a connection left open.
 using System;
 using Microsoft.Data.Sqlite;
