@@ -41,7 +41,7 @@ namespace PhonebookServer.Tests
             File.WriteAllLines(file, new[] { "name,telephone,mobile,other,ring,group", "\"Cy\",102,138,,1,Support", "Dee,103,,,x,", "Eve,104" });
             Assert.Equal(new[] { "Cy|102|138||1|Support" }, new CsvUtils(file).GetContacts().Select(Describe));
 
-            File.WriteAllLines(file, new[] { "BEGIN:VCARD", "N:Fay", "TEL;TYPE=WORK:105", "NOTE:desk", "TITLE:Ops", "END:VCARD", "BEGIN:VCARD", "N:Gus", "END:VCARD" });
+            File.WriteAllLines(file, new[] { "BEGIN:VCARD", "N:Fay", "TEL;TYPE=WORK:105", "EMAIL;TYPE=WORK:fay@example.com", "NOTE:desk", "TITLE:Ops", "END:VCARD", "BEGIN:VCARD", "N:Gus", "END:VCARD" });
             Assert.Equal(new[] { "Fay|105|105|desk|0|Ops", "Gus||||0|" }, new VcfUtils(file).GetContacts().Select(Describe));
         }
     }

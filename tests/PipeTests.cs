@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PhonebookServer.DataAPI;
 using PhonebookServer.DataAPI.NamedPipesInterface;
+using PhonebookServer.Log;
 using PhonebookServer.NamedPipes.CommPipe;
 using PhonebookServer.NamedPipes.InterProcessComm;
 using Xunit;
@@ -140,6 +141,21 @@ namespace PhonebookServer.Tests
 
             using (NamedPipeClientStream next = Connect())
                 Assert.Equal("True", Ask(next, "Power", "CheckOnline"));
+        }
+
+        [Fact]
+        public void ALogLineThatCannotBeWrittenAtOnceIsLeftToTheQueue()
+        {
+            string file = Logger.RootDir + "/" + Logger.GetCurrentDate() + "-Locked.txt";
+            try
+            {
+                using (new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.None))
+                    Logger.Trace("Locked", "written later", LogType.INFO, true);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
     }
 }

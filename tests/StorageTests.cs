@@ -77,6 +77,42 @@ namespace PhonebookServer.Tests
             KeyValueConfigurationCollection settings = TestDatabase.ProgramSettings();
             Assert.Equal("true", settings["DB_INITED"].Value);
             Assert.Equal("2", settings["DB_VER"].Value);
+
+            // The settings are found beside the program, whatever the working directory.
+            string folder = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            try
+            {
+                TestDatabase.Create();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(folder);
+            }
+        }
+
+        /// <summary>
+        /// Read runs in a new AppDomain, where no list has been made before it.
+        /// </summary>
+        [Fact]
+        public void ADirectoryListIsReadBeforeAnyListIsMade()
+        {
+            AppDomain domain = AppDomain.CreateDomain("read", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.SetData("xml", List(new SylaraIPPhoneDirectory { Prompt = "Sales" }).Write());
+                domain.DoCallBack(ReadDirectoryList);
+                Assert.Equal("Sales", domain.GetData("prompt"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void ReadDirectoryList()
+        {
+            AppDomain.CurrentDomain.SetData("prompt", SylaraIPPhoneDirectoryList.Read((string)AppDomain.CurrentDomain.GetData("xml"))[0].Prompt);
         }
 
         [Fact]
@@ -87,6 +123,9 @@ namespace PhonebookServer.Tests
             AddDirectory(sales, "West");
             // A prompt is refused when any directory has it already, trimmed or not.
             Assert.False(handler.AddDirectorys(List(new SylaraIPPhoneDirectory { Pid = east, Prompt = " Sales " })));
+            // So is a whole list when any directory in it, at any depth, has a prompt in use.
+            Assert.False(handler.AddDirectorys(List(new SylaraIPPhoneDirectory { Prompt = "Support" }, new SylaraIPPhoneDirectory { Prompt = "West" })));
+            Assert.False(handler.AddDirectorys(List(new SylaraIPPhoneDirectory { Prompt = "Support", SubDirectorys = List(new SylaraIPPhoneDirectory { Prompt = "East" }) })));
 
             SylaraIPPhoneDirectory top = Assert.Single(handler.GetDirectorys());
             Assert.Equal("Sales", top.Prompt);
@@ -103,6 +142,10 @@ namespace PhonebookServer.Tests
             eastDir.Prompt = "North";
             Assert.True(handler.ModifyDirectorys(List(eastDir)));
             Assert.Equal("North", handler.FindDirectoryById(east, handler.GetDirectorys()).Prompt);
+            // A new title keeps the directory's own prompt.
+            eastDir.Title = "Eastern office";
+            Assert.True(handler.ModifyDirectorys(List(eastDir)));
+            Assert.Equal("Eastern office", handler.FindDirectoryById(east, handler.GetDirectorys()).Title);
 
             int other = AddDirectory(0, "Other");
             handler.AddContacts(new List<DirectoryEntry> { Contact(east, "Ann", "100"), Contact(other, "Bob", "200") });
@@ -136,6 +179,14 @@ namespace PhonebookServer.Tests
             Assert.True(handler.DeleteContacts(new List<int> { moved.Id }));
             Assert.Equal(0, handler.GetContactCount(b));
             Assert.Equal(2, PhonebookHandler.GetContactCount());
+
+            // As the grid compares a row before and after an edit; a new row's blank fields are null.
+            DirectoryEntry row = Contact(a, "Dee", "103");
+            row.Group = null;
+            DirectoryEntry edited = row.Clone();
+            Assert.False(PhoneBookUtils.CompareContact(edited, row));
+            edited.Name = "Dina";
+            Assert.True(PhoneBookUtils.CompareContact(edited, row));
         }
 
         [Fact]

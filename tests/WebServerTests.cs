@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Xml;
 using PhonebookServer.DataAPI;
@@ -219,6 +220,49 @@ namespace PhonebookServer.Tests
             finally
             {
                 guarded.Stop();
+            }
+        }
+
+        [Fact]
+        public void AnLdapLoginThatCannotBindIsRefusedAfterTheAuthenticatorIsStoredAndLoaded()
+        {
+            BinaryFormatter formatter = new BinaryFormatter();
+            MemoryStream stored = new MemoryStream();
+            formatter.Serialize(stored, new LdapAuthenticator("LDAP://127.0.0.1:" + FreePort() + "/dc=example"));
+            stored.Position = 0;
+            Assert.False(((LdapAuthenticator)formatter.Deserialize(stored)).Authenticate("admin", "secret"));
+        }
+
+        private static HttpResponse RequestFile(DriveFile file, string header, DateTime date)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes("GET /file HTTP/1.1\r\n" + header + ": " + date.ToString("r") + "\r\n\r\n");
+            HttpResponse response = new HttpResponse(new MemoryStream());
+            file.OnFileRequested(HttpRequest.Read(null, new MemoryStream(bytes), response), null);
+            if (response.ResponseContent != null)
+                response.ResponseContent.Close();
+            return response;
+        }
+
+        [Fact]
+        public void AFileIsServedUnlessItsConditionalHeaderHoldsItBack()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                DriveFile file = new DriveFile(path, null);
+                DateTime written = File.GetLastWriteTimeUtc(path);
+                HttpResponse changed = RequestFile(file, "If-Modified-Since", written.AddDays(-1));
+                Assert.Equal("200", changed.ResponseCode);
+                Assert.NotNull(changed.ResponseContent);
+                Assert.Equal("304", RequestFile(file, "If-Modified-Since", written.AddDays(1)).ResponseCode);
+                HttpResponse unchanged = RequestFile(file, "If-Unmodified-Since", written.AddDays(1));
+                Assert.Equal("200", unchanged.ResponseCode);
+                Assert.NotNull(unchanged.ResponseContent);
+                Assert.Equal("412", RequestFile(file, "If-Unmodified-Since", written.AddDays(-1)).ResponseCode);
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
 

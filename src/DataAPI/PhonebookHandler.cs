@@ -30,6 +30,8 @@ namespace PhonebookServer.DataAPI
                 connection.Open();
                 cmd.Connection = connection;
                 SQLiteHelper db = new SQLiteHelper(cmd);
+                if (PromptInUse(cmd, directorys))
+                    return false;
 
                 foreach (SylaraIPPhoneDirectory directory in directorys)
                 {
@@ -87,6 +89,21 @@ namespace PhonebookServer.DataAPI
                 connection.Close();
             }
             return true;
+        }
+
+        /// <summary>
+        /// True when a directory of the list, or of their subdirectories at any depth, has a prompt
+        /// that is in use, so that AddDirectorys adds all of them or none.
+        /// </summary>
+        private static bool PromptInUse(SQLiteCommand cmd, SylaraIPPhoneDirectoryList directorys)
+        {
+            foreach (SylaraIPPhoneDirectory directory in directorys)
+            {
+                DataTable dt = SelectWithParameters(cmd, "select * from directory where prompt=@prompt", new SQLiteParameter("@prompt", directory.Prompt.Trim()));
+                if (dt.Rows.Count > 0 || (directory.SubDirectorys != null && PromptInUse(cmd, directory.SubDirectorys)))
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
@@ -198,6 +215,7 @@ namespace PhonebookServer.DataAPI
         /// <returns></returns>
         public SylaraIPPhoneDirectory FindDirectoryById(int id, SylaraIPPhoneDirectoryList directoryList)
         {
+            if (directoryList == null) return null;
             foreach (SylaraIPPhoneDirectory directory in directoryList)
             {
                 if (directory.Id == id)
@@ -321,7 +339,7 @@ namespace PhonebookServer.DataAPI
                     fields_where["id"] = directory.Id;
 
                     dt = SelectWithParameters(cmd, string.Format("select * from directory where pid={0} and prompt=@prompt", directory.Pid), new SQLiteParameter("@prompt", directory.Prompt.Trim()));
-                    if (null != dt && dt.Rows.Count > 0)
+                    if (null != dt && dt.Rows.Cast<DataRow>().Any(row => int.Parse(row["id"].ToString()) != directory.Id))
                         return false;
 
                     db.Update("directory", fields_set, fields_where);

@@ -10,10 +10,9 @@ namespace PhonebookServer.DataAPI
     public class SylaraIPPhoneDirectoryList : BindingList<SylaraIPPhoneDirectory>
     {
         /// <summary>
-        /// Shared by all lists and assigned by every constructor call, so Read and Write need at
-        /// least one list to have been constructed first.
+        /// Shared by all lists; made with the type and again by every constructor call.
         /// </summary>
-        private static XmlSerializer serializer;
+        private static XmlSerializer serializer = new XmlSerializer(typeof(SylaraIPPhoneDirectoryList));
 
         public SylaraIPPhoneDirectoryList()
         {

@@ -61,22 +61,19 @@ namespace PhonebookServer.HttpServer
         /// <param name="directory"></param>
         public void OnFileRequested(HttpRequest request, IDirectory directory)
         {
-            // DateTime.MinValue means the header was absent. Only the first header present is
-            // examined, and each comparison uses the file's UTC write time.
-            if (request.IfModifiedSince != DateTime.MinValue)
+            // DateTime.MinValue means the header was absent. Each comparison uses the file's UTC
+            // write time; a file that the headers don't hold back is served.
+            if (request.IfModifiedSince != DateTime.MinValue && File.GetLastWriteTimeUtc(this.path) < request.IfModifiedSince)
             {
-                if (File.GetLastWriteTimeUtc(this.path) < request.IfModifiedSince)
-                    request.Response.ResponseCode = "304";
+                request.Response.ResponseCode = "304";
             }
-            else if (request.IfUnmodifiedSince != DateTime.MinValue)
+            else if (request.IfUnmodifiedSince != DateTime.MinValue && File.GetLastWriteTimeUtc(this.path) > request.IfUnmodifiedSince)
             {
-                if (File.GetLastWriteTimeUtc(this.path) > request.IfUnmodifiedSince)
-                    request.Response.ResponseCode = "304";
+                request.Response.ResponseCode = "412";
             }
             else if (System.IO.Path.GetFileName(path).StartsWith("."))
             {
-                // File names starting with a dot are refused. This check is reached only when
-                // neither conditional header was sent.
+                // File names starting with a dot are refused.
                 request.Response.ResponseCode = "403";
             }
             else

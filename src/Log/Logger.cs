@@ -94,8 +94,7 @@ namespace PhonebookServer.Log
             FileStream fs = null;
             StreamWriter writer = null;
 
-            // Only the append path catches errors. Creating a new file throws to the caller, and
-            // on that path a failure leaves the stream open.
+            // A failure on either path gives false, and what was opened is closed below.
             if (File.Exists(file))
             {
                 try
@@ -111,10 +110,17 @@ namespace PhonebookServer.Log
             }
             else
             {
-                fs = new FileStream(file, FileMode.Create);
-                writer = new StreamWriter(fs);
-                writer.WriteLine(content);
-                writer.Flush();
+                try
+                {
+                    fs = new FileStream(file, FileMode.Create);
+                    writer = new StreamWriter(fs);
+                    writer.WriteLine(content);
+                    writer.Flush();
+                }
+                catch
+                {
+                    isSucceed = false;
+                }
             }
 
             if (writer != null)
@@ -136,10 +142,10 @@ namespace PhonebookServer.Log
             string filename = Logger.RootDir + "/" + Logger.GetCurrentDate() + "-" + log.Owner + ".txt";
             string message = "[" + DateTime.Now.ToString() + "]" + "[" + log.Type.ToString() + "]" + log.Content;
             bool ret = WriteFile(filename, message);
-            // A failed write is queued again, so it is retried for as long as it keeps failing.
-            // With metaModel set, it retries at once by recursion.
-            if (!ret)
-                Trace(log.Owner,log.Content, log.Type, metaModel);
+            // A failed immediate (metaModel) write is queued once and retried by the LogServer
+            // thread; a failed queued write is dropped.
+            if (!ret && metaModel)
+                Trace(log.Owner,log.Content, log.Type, false);
         }
 
         /// <summary>

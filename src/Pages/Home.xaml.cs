@@ -5,6 +5,7 @@ using PhonebookServer.Utils;
 using PhonebookServer.Windows;
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -81,10 +82,10 @@ namespace PhonebookServer.Pages
             int offset = changes[0].Offset;
             if (changes[0].AddedLength > 0 || changes[0].RemovedLength > 0)
             {
-                double port = 0;
-                // Empty text fails the parse, so clearing the box leaves the start button
+                int port = 0;
+                // Empty text, a sign or a decimal point fails the parse, so the start button stays
                 // disabled. The upper bound 65535 is the largest TCP port number.
-                if (!double.TryParse(currentBox.Text, out port) || port > 65535)
+                if (!int.TryParse(currentBox.Text, NumberStyles.None, CultureInfo.InvariantCulture, out port) || port > 65535)
                 {
                     // A rejected insertion is cut back out of the text. A rejected deletion leaves
                     // the text as it is, and the whole text is selected instead.

@@ -34,6 +34,15 @@ namespace PhonebookServer.Pages
         public TelephoneBook(MainWindow window)
         {
             InitializeComponent();
+
+            // Right-clicking the tree background builds the root menu. Left-clicking it sets
+            // _inRoot, which exports use to mean the whole phonebook.
+            dirsTree.MouseRightButtonDown += new System.Windows.Input.MouseButtonEventHandler(TreeViewItemMouseDown);
+            dirsTree.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler((object sender, MouseButtonEventArgs e) =>
+            {
+                _inRoot = true;
+                dirsTree.Focus();
+            });
         }
 
         /// <summary>
@@ -94,15 +103,6 @@ namespace PhonebookServer.Pages
                     view.Refresh();
                 }
             }
-
-            // Right-clicking the tree background builds the root menu. Left-clicking it sets
-            // _inRoot, which exports use to mean the whole phonebook.
-            dirsTree.MouseRightButtonDown += new System.Windows.Input.MouseButtonEventHandler(TreeViewItemMouseDown);
-            dirsTree.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler((object sender, MouseButtonEventArgs e) =>
-            {
-                _inRoot = true;
-                dirsTree.Focus();
-            });
 
             InitDirCBox(_directorys);
         }
@@ -247,9 +247,8 @@ namespace PhonebookServer.Pages
                     {
                         //读取输入文件
                         List<DirectoryEntry> tempList = null;
-                        // The match on the extension is case-sensitive, so a file ending in ".XML"
-                        // leaves tempList null and the method returns without changes.
-                        switch (System.IO.Path.GetExtension(fileName))
+                        // The extension is matched in lower case, so ".XML" is read as ".xml".
+                        switch (System.IO.Path.GetExtension(fileName).ToLowerInvariant())
                         {
                             case ".xml":
                                 XmlUtils xmlSub = new XmlUtils(fileName);
@@ -326,7 +325,7 @@ namespace PhonebookServer.Pages
                 {
                     // This branch exports the entries returned by GetContacts(0), not the cached
                     // directory arrays.
-                    doc = XmlUtils.CreateContacts(null, (_currentDirectory == null) ? LangUtils.GetDynamicString("STR_FILE_PB") : _currentDirectory.Prompt, _handler.GetContacts(0));
+                    doc = XmlUtils.CreateContacts(null, LangUtils.GetDynamicString("STR_FILE_PB"), _handler.GetContacts(0));
                 }
                 else
                 {
@@ -353,6 +352,7 @@ namespace PhonebookServer.Pages
                 }
 
                 SylaraIPPhoneDirectory _currentDirectory = GetCurrentDirectory();
+                if (_currentDirectory == null) return;
                 if (_handler.DeleteContacts(idList)) LogInfoHandler.AddLog("MSG_DEL_ALLCTT", _currentDirectory.Prompt);
                 // Clearing the cache makes the grid and the tree header show zero at once, without
                 // a reload.
@@ -615,11 +615,11 @@ namespace PhonebookServer.Pages
                 // The stored directory is fetched back and put in Tag, so later actions use its
                 // id.
                 directory = _handler.GetLastDirectory();
-                newItem.Header = newPrompt + "  (0)";
+                newItem.Header = directory.Prompt + "  (0)";
                 newItem.Tag = directory;
                 TreeViewItemBind(newItem);
 
-                LogInfoHandler.AddLog("MSG_ADD_TREEITEM", newPrompt);
+                LogInfoHandler.AddLog("MSG_ADD_TREEITEM", directory.Prompt);
 
                 //刷新下拉框
                 InitDirCBox(_handler.GetDirectorys());
@@ -768,6 +768,7 @@ namespace PhonebookServer.Pages
                 }
                 else
                 {
+                    directory.Prompt = oldPrompt;
                     item.Header = oldPrompt + "  (" + ((directory.DirectoryEntries == null) ? 0 : directory.DirectoryEntries.Length) + ")";
                 }
             }
@@ -776,7 +777,7 @@ namespace PhonebookServer.Pages
                 item.Header = oldPrompt + "  (" + ((directory.DirectoryEntries == null) ? 0 : directory.DirectoryEntries.Length) + ")";
             }
 
-            if (oldPrompt != target) LogInfoHandler.AddLog("MSG_MODIFY_TREEITEM", oldPrompt + "," + target);
+            if (oldPrompt != directory.Prompt) LogInfoHandler.AddLog("MSG_MODIFY_TREEITEM", oldPrompt + "," + target);
             //刷新下拉框
             InitDirCBox(_handler.GetDirectorys());
         }

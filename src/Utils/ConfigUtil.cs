@@ -13,9 +13,8 @@ namespace PhonebookServer.Utils
         public static void SetAppConfig(string key, string val)
         {
             ExeConfigurationFileMap map = new ExeConfigurationFileMap();
-            // A relative file name resolves against the current working directory, not necessarily
-            // the executable's folder.
-            map.ExeConfigFilename = "PhonebookServer.exe.config";
+            // The file beside the program, whatever the current working directory.
+            map.ExeConfigFilename = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PhonebookServer.exe.config");
             Configuration cfa = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
             cfa.AppSettings.Settings[key].Value = val;
             cfa.Save();

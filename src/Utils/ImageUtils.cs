@@ -39,7 +39,8 @@ namespace PhonebookServer.Utils
             try
             {
                 // The photo is always stretched to exactly imgSize, whatever its aspect ratio.
-                using (Bitmap bitmap = ResizeImage(new Bitmap(imgFilePath), imgSize))
+                using (Bitmap source = new Bitmap(imgFilePath))
+                using (Bitmap bitmap = ResizeImage(source, imgSize))
                 {
                     using (MemoryStream ms = new MemoryStream())
                     {
@@ -83,7 +84,8 @@ namespace PhonebookServer.Utils
 
                 using(MemoryStream ms = new MemoryStream(imgBytes))
                 {
-                    using(Bitmap bitmap = ResizeImage(new Bitmap(ms), size))
+                    using(Bitmap source = new Bitmap(ms))
+                    using(Bitmap bitmap = ResizeImage(source, size))
                     {
                         string imgPath = Path.Combine(_imgPath, saveName);
                         // Always writes PNG data and overwrites any existing file named saveName.

@@ -25,8 +25,10 @@ namespace PhonebookServer.Utils
             // Subscribing here makes later address changes rebuild the cache automatically.
             NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(NetworkAddressChanged);
 
-            // This first fill runs without taking the mutex.
+            // The first fill holds the mutex too, as a change event may rebuild the cache meanwhile.
+            mutex.WaitOne();
             GetNetInfo();
+            mutex.ReleaseMutex();
         }
 
         /// <summary>

@@ -21,9 +21,9 @@ namespace PhonebookServer.Utils
             for(int i = 0; i < properties.Length; i ++)
             {
                 PropertyInfo property = properties[i];
-                // A property holding null on either contact throws here.
-                string newValue = property.GetValue(newContact, null).ToString();
-                string oldValue = property.GetValue(oldContact, null).ToString();
+                // A property holding null on a contact reads as null.
+                string newValue = property.GetValue(newContact, null)?.ToString();
+                string oldValue = property.GetValue(oldContact, null)?.ToString();
 
                 if (newValue != oldValue)
                 {

@@ -11,10 +11,10 @@ namespace PhonebookServer.Utils
         const string VCF_OTHER = "NOTE";
         const string VCF_GROUP = "TITLE";
         /// <summary>
-        /// This is a regex alternation, so any property name containing TEL, WORK or VOICE counts
-        /// as a phone line, for example "TEL;TYPE=CELL".
+        /// A TEL property, with or without a group and parameters, is a phone line, for example
+        /// "TEL;TYPE=CELL" or "TEL;WORK;VOICE"; "EMAIL;TYPE=WORK" is not.
         /// </summary>
-        const string VCF_TELEPHONE = "TEL|WORK|VOICE";
+        const string VCF_TELEPHONE = @"(^|\.)TEL(;|$)";
 
         private string _filePath = null;
 

@@ -374,9 +374,8 @@ namespace PhonebookServer.Utils
 
         static void CreateNode(XmlDocument xmlDoc, XmlNode parentNode, string name, string value)
         {
-            // The third argument of CreateNode is the namespace URI, so the value also becomes the
-            // element's namespace; GetContacts(bool) matches on Name only and still reads it back.
-            XmlNode node = xmlDoc.CreateNode(XmlNodeType.Element, name, value);
+            // The third argument of CreateNode is the namespace URI; the elements have none.
+            XmlNode node = xmlDoc.CreateNode(XmlNodeType.Element, name, null);
             node.InnerText = value;
             parentNode.AppendChild(node);
         }

@@ -6,7 +6,7 @@ namespace PhonebookServer.HttpServer.Server
 {
     /// <summary>
     /// Only basePath is serialized; the cache, the reset time and the cache age are marked
-    /// NonSerialized.
+    /// NonSerialized, so a loaded instance starts with a new cache at its first login.
     /// </summary>
     [Serializable]
     public class LdapAuthenticator : IAuthenticator
@@ -37,7 +37,7 @@ namespace PhonebookServer.HttpServer.Server
 
         public void ResetCache()
         {
-            cache.Clear();
+            cache = new NameValueCollection();
             lastTimeout = DateTime.Now;
         }
 
