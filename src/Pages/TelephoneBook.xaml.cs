@@ -97,9 +97,9 @@ namespace PhonebookServer.Pages
                     // Assigning the same instance again would not refresh the rows.
                     ContactsGrid.ItemsSource = null;
                     ContactsGrid.ItemsSource = _contacts;
-                    // New rows are allowed only while a directory list exists, because a new
+                    // New rows are allowed only while a directory exists, because a new
                     // contact needs a directory id.
-                    if (_directorys == null) ContactsGrid.CanUserAddRows = false;
+                    if (_directorys == null || _directorys.Count == 0) ContactsGrid.CanUserAddRows = false;
                     view.Refresh();
                 }
             }
@@ -173,7 +173,8 @@ namespace PhonebookServer.Pages
 
         /// <summary>
         /// Returns false only for a duplicate, which makes the grid cancel the new row. It returns
-        /// true when no directory is current or the store rejects the add.
+        /// true when no directory is current or the store rejects the add, and then the cached
+        /// array is left as it is.
         /// </summary>
         private bool AddContact(DirectoryEntry contact)
         {
@@ -201,6 +202,7 @@ namespace PhonebookServer.Pages
                 list.Add(contact);
 
                 if (_handler.AddContacts(list)) LogInfoHandler.AddLog("MSG_ADD_CTT", contact.Name);
+                else return true;
 
                 // The stored record is fetched back so that the cached array holds the entry as
                 // the handler returns it, not the grid's row object.
@@ -1011,16 +1013,17 @@ namespace PhonebookServer.Pages
                 if (header.Equals(LangUtils.GetDynamicString("STR_PHONE")))
                 {
                     DirectoryEntry entity = cell.Row.DataItem as DirectoryEntry;
-                    // Once the number reaches 39 characters, every key is swallowed, including
-                    // deletion keys.
+                    // Backspace and Delete always pass, so the number can be shortened. Once it
+                    // reaches 39 characters, every other key is swallowed.
+                    if (e.Key == Key.Back || e.Key == Key.Delete) return;
                     if (entity.Telephone != null && entity.Telephone.Length >= 39)
                     {
                         e.Handled = true;
                         return;
                     }
                 }
-                // Tab is let through so the user can move between cells. Only digit keys from
-                // either the main row or the keypad reach the number.
+                // Tab is let through so the user can move between cells. Besides Backspace and
+                // Delete, only digit keys from either the main row or the keypad reach the number.
                 if (e.Key == Key.Tab) return;
                 if (((e.Key >= Key.NumPad0) && (e.Key <= Key.NumPad9)) || ((e.Key >= Key.D0) && (e.Key <= Key.D9)))
                 {
