@@ -29,7 +29,7 @@ namespace PhonebookServer.Database
         public static String CREATE_TIME
         {
             get { return ConfigUtil.GetAppConfig("CREATE_TIME"); }
-            set { ConfigUtil.SetAppConfig("CREATE_TIME", value.ToString()); }
+            set { ConfigUtil.SetAppConfig("CREATE_TIME", value); }
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace PhonebookServer.Database
         public static Boolean DB_INITED
         {
             // Any value other than the exact string "false" reads as initialized.
-            get { return (ConfigUtil.GetAppConfig("DB_INITED") == "false" ? false : true); }
+            get { return ConfigUtil.GetAppConfig("DB_INITED") != "false"; }
             set { ConfigUtil.SetAppConfig("DB_INITED", value ? "true" : "false"); }
         }
 

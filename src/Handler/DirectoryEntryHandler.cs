@@ -102,7 +102,7 @@ namespace PhonebookServer.Handler
             // cast, and non-numeric text makes int.Parse throw.
             foreach(string id in idList)
             {
-                uIdList.Add(int.Parse(id.ToString()));
+                uIdList.Add(int.Parse(id));
             }
             
             return _pBookHandler.DeleteContacts(uIdList);

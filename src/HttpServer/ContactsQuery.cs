@@ -101,7 +101,7 @@ namespace PhonebookServer.HttpServer
                                 // Any non-zero number counts as exact, so "2" gives true. An empty
                                 // value leaves false.
                                 if (node.InnerText != null && node.InnerText.Length > 0)
-                                    query.ExactSearch = int.Parse(node.InnerText) == 0 ? false : true;
+                                    query.ExactSearch = int.Parse(node.InnerText) != 0;
                                 break;
                             case "condition":
                                 query.Condition = node.InnerText;

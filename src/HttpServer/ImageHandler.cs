@@ -141,7 +141,7 @@ namespace PhonebookServer.HttpServer
             }
             string base64Img = _imgUtils.Image2Base64String(imgName, imgSize);
 
-            bool result = base64Img == null ? false : true;
+            bool result = base64Img != null;
             DoResponse(result, base64Img);
         }
 

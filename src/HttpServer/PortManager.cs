@@ -1,6 +1,5 @@
 using PhonebookServer.Utils;
 using System.Configuration;
-using System.Threading;
 
 namespace PhonebookServer.HttpServer
 {
@@ -17,20 +16,20 @@ namespace PhonebookServer.HttpServer
         public static int GetNextAvailablePort()
         {
             string port = ConfigurationManager.AppSettings["PORT"];
-            int _webPort = 8080;
+            int webPort = 8080;
             // A failed TryParse sets the out value to 0, so the default must be assigned again. A
             // missing setting is null and also fails.
-            if (!int.TryParse(port, out _webPort))
+            if (!int.TryParse(port, out webPort))
             {
-                _webPort = 8080;
+                webPort = 8080;
             }
             // Ports are tried upward until one is free. For example, with 8080 and 8081 busy the
             // result is 8082.
-            while (NetworkUtil.PortInUse(_webPort))
+            while (NetworkUtil.PortInUse(webPort))
             {
-                Interlocked.Increment(ref _webPort);
+                webPort++;
             }
-            return _webPort;
+            return webPort;
         }
 
     }

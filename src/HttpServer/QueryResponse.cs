@@ -41,7 +41,7 @@ namespace PhonebookServer.HttpServer
             body.AppendChild(list);
 
             // Zero matches count as failure, so an empty search returns retcode 1 and no beans.
-            bool result = _contacts != null && _contacts.Count > 0 ? true : false;
+            bool result = _contacts != null && _contacts.Count > 0;
             CreateHead(head, result);
 
             //bean
@@ -74,8 +74,8 @@ namespace PhonebookServer.HttpServer
                 XmlElement bean = CreateElement("bean", null, null, null);
 
                 //序号
-                bean.AppendChild(CreateElement("staffid", 0.ToString() ?? "", null, null));
-                bean.AppendChild(CreateElement("staffaccount", 0.ToString() ?? "", null, null));
+                bean.AppendChild(CreateElement("staffid", "0", null, null));
+                bean.AppendChild(CreateElement("staffaccount", "0", null, null));
                 bean.AppendChild(CreateElement("staffno", null, null, null));
                 bean.AppendChild(CreateElement("phone", contact.Telephone, null, null));
                 bean.AppendChild(CreateElement("softphone", null, null, null));
@@ -85,7 +85,7 @@ namespace PhonebookServer.HttpServer
                 bean.AppendChild(CreateElement("homephone", null, null, null));
                 bean.AppendChild(CreateElement("voip", null, null, null));
                 bean.AppendChild(CreateElement("phs", null, null, null));
-                bean.AppendChild(CreateElement("sex", 0.ToString() ?? "", null, null)); //1整型
+                bean.AppendChild(CreateElement("sex", "0", null, null)); //1整型
                 bean.AppendChild(CreateElement("cellphone", contact.Mobile, null, null));
                 bean.AppendChild(CreateElement("otherphone", contact.Other, null, null));
                 bean.AppendChild(CreateElement("fax", null, null, null));
@@ -95,7 +95,7 @@ namespace PhonebookServer.HttpServer
                 bean.AppendChild(CreateElement("originalshort", null, null, null));
                 bean.AppendChild(CreateElement("title", null, null, null));  //1
                 bean.AppendChild(CreateElement("department", null, null, null)); //1
-                bean.AppendChild(CreateElement("imstate", 0.ToString() ?? "", null, null)); //1整型
+                bean.AppendChild(CreateElement("imstate", "0", null, null)); //1整型
 
                 parent.AppendChild(bean);
             }
@@ -117,7 +117,7 @@ namespace PhonebookServer.HttpServer
         void CreateHead(XmlElement parent, bool success)
         {
             // Here 0 means success and 1 failure, the reverse of the image reply.
-            parent.AppendChild(CreateElement("retcode", (success ? 0 : 1).ToString() ?? "", null, null));
+            parent.AppendChild(CreateElement("retcode", (success ? 0 : 1).ToString(), null, null));
             parent.AppendChild(CreateElement("retcontext", success ? "操作成功" : "操作失败", null, null));
         }
     }

@@ -18,7 +18,7 @@ namespace PhonebookServer.Lang
             }
             set
             {
-                ConfigUtil.SetAppConfig("LANGUAGE", value.ToString()); 
+                ConfigUtil.SetAppConfig("LANGUAGE", value);
             }
         }
 

@@ -24,7 +24,7 @@ namespace PhonebookServer.Log
 
         public static string GetCurrentDate()
         {
-            string daytxt = DateTime.Now.ToShortDateString().ToString();
+            string daytxt = DateTime.Now.ToShortDateString();
             // The date format depends on the current culture; removing "/" turns, say, 3/5/2024
             // into 352024. Cultures that use other separators keep them in the file name.
             daytxt = daytxt.Replace("/", "");

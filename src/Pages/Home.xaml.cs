@@ -35,9 +35,9 @@ namespace PhonebookServer.Pages
             {
                 // The port of a running server is shown rather than a new free port, so returning
                 // to the page keeps the live setting.
-                portLbl.Text = _window.WebServer.Port.ToString() ?? "";
+                portLbl.Text = _window.WebServer.Port.ToString();
             }
-            else portLbl.Text = PortManager.GetNextAvailablePort().ToString() ?? "";
+            else portLbl.Text = PortManager.GetNextAvailablePort().ToString();
             // update ip
             foreach (string item in NetworkUtil.GetAllIP())
             {
@@ -99,7 +99,7 @@ namespace PhonebookServer.Pages
                 }
                 else
                 {
-                    if (NetworkUtil.PortInUse(Convert.ToInt32(port)))
+                    if (NetworkUtil.PortInUse(port))
                     {
                         portTipLbl.Visibility = Visibility.Visible;
                     }

@@ -120,7 +120,7 @@ namespace PhonebookServer.Pages
                     item.UpdateLogEvent += UpdataLog;
                     // Numbers are 1-based display positions, not log ids; for example, three logs
                     // show 1, 2, 3.
-                    item.IndexTBox.Text = (++index).ToString() ?? "";
+                    item.IndexTBox.Text = (++index).ToString();
                     item.Margin = itemThickness;
                     _items.Add(item);
                     list.Children.Add(item);

@@ -125,7 +125,7 @@ namespace PhonebookServer.Pages
                 if (_activeDirectory != null)
                 {
                     // Returns null if the active directory is no longer in the list.
-                    SylaraIPPhoneDirectory directory = _handler.FindDirectoryById(_activeDirectory.Id, _directorys); ;
+                    SylaraIPPhoneDirectory directory = _handler.FindDirectoryById(_activeDirectory.Id, _directorys);
                     return directory;
                 }
                 else

@@ -162,7 +162,7 @@ namespace PhonebookServer.Utils
             mutex.WaitOne();
             Dictionary<string, string> info = GetNetInfo();
             // Returns null when no adapter with a gateway is up.
-            if (info != null) result = info["ip"].Clone().ToString();
+            if (info != null) result = info["ip"];
             mutex.ReleaseMutex();
 
             return result;

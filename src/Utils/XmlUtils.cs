@@ -81,17 +81,17 @@ namespace PhonebookServer.Utils
                         // Element names are compared case-sensitively, so "name" or "NAME" is
                         // ignored here, while the directory form below expects lower-case names.
                         if (sonNode.Name != null && sonNode.Name == mStrName) //Name
-                            entry.Name = sonNode.InnerText.ToString();
+                            entry.Name = sonNode.InnerText;
                         if (sonNode.Name != null && sonNode.Name == mStrTelephone)  //Telephone
-                            entry.Telephone = sonNode.InnerText.ToString();
+                            entry.Telephone = sonNode.InnerText;
                         if (sonNode.Name != null && sonNode.Name == mStrMobile)  //Mobile
-                            entry.Mobile = sonNode.InnerText.ToString();
+                            entry.Mobile = sonNode.InnerText;
                         if (sonNode.Name != null && sonNode.Name == mStrOther)  //Other
-                            entry.Other = sonNode.InnerText.ToString();
+                            entry.Other = sonNode.InnerText;
                         if (sonNode.Name != null && sonNode.Name == mStrRing)  //Ring
-                            entry.Ring = int.Parse(sonNode.InnerText.ToString());
+                            entry.Ring = int.Parse(sonNode.InnerText);
                         if (sonNode.Name != null && sonNode.Name == mStrGroup)  //Group
-                            entry.Group = sonNode.InnerText.ToString();
+                            entry.Group = sonNode.InnerText;
                     }
 
                     contactList.Add(entry);
@@ -126,13 +126,13 @@ namespace PhonebookServer.Utils
                         XmlNode sonNode = (XmlNode)nodeItem;
 
                         if (sonNode.Name != null && sonNode.Name == "id")
-                            entry.Id = int.Parse(sonNode.InnerText.ToString());
+                            entry.Id = int.Parse(sonNode.InnerText);
                         if (sonNode.Name != null && sonNode.Name == "pid")
-                            entry.Pid = int.Parse(sonNode.InnerText.ToString());
+                            entry.Pid = int.Parse(sonNode.InnerText);
                         if (sonNode.Name != null && sonNode.Name == "title")
-                            entry.Title = sonNode.InnerText.ToString();
+                            entry.Title = sonNode.InnerText;
                         if (sonNode.Name != null && sonNode.Name == "prompt")
-                            entry.Prompt = sonNode.InnerText.ToString();
+                            entry.Prompt = sonNode.InnerText;
                         // A new entry is built for every child, but it is added only when the
                         // child is an Entry element, so each Entry element gives exactly one
                         // contact.
@@ -143,21 +143,21 @@ namespace PhonebookServer.Utils
                             {
                                 XmlNode son = (XmlNode)cn;
                                 if (son.Name != null && son.Name == "id")
-                                    de.Id = int.Parse(son.InnerText.ToString());
+                                    de.Id = int.Parse(son.InnerText);
                                 if (son.Name != null && son.Name == "did")
-                                    de.Did = int.Parse(son.InnerText.ToString());
+                                    de.Did = int.Parse(son.InnerText);
                                 if (son.Name != null && son.Name == "name")
-                                    de.Name = son.InnerText.ToString();
+                                    de.Name = son.InnerText;
                                 if (son.Name != null && son.Name == "telephone")
-                                    de.Telephone = son.InnerText.ToString();
+                                    de.Telephone = son.InnerText;
                                 if (son.Name != null && son.Name == "mobile")
-                                    de.Mobile = son.InnerText.ToString();
+                                    de.Mobile = son.InnerText;
                                 if (son.Name != null && son.Name == "other")
-                                    de.Other = son.InnerText.ToString();
+                                    de.Other = son.InnerText;
                                 if (son.Name != null && son.Name == "ring")
-                                    de.Ring = int.Parse(son.InnerText.ToString());
+                                    de.Ring = int.Parse(son.InnerText);
                                 if (son.Name != null && son.Name == "group")
-                                    de.Group = son.InnerText.ToString();
+                                    de.Group = son.InnerText;
                             }
 
                             entries.Add(de);
@@ -415,8 +415,7 @@ namespace PhonebookServer.Utils
                 }
 
                 XmlElement ringElement = xmlDoc.CreateElement("Ring");
-                // The ?? never applies, because int.ToString never returns null.
-                ringElement.InnerText = item.Ring.ToString()??"";
+                ringElement.InnerText = item.Ring.ToString();
                 root.AppendChild(ringElement);
 
                 if (item.Group != null && item.Group.Trim().Length > 0)

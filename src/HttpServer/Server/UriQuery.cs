@@ -62,7 +62,7 @@ namespace PhonebookServer.HttpServer.Server
                 // A trailing '&' ends the loop before an empty pair is read, so a null-named empty
                 // entry is added here.
                 if (position == query.Length - 1 && query[position] == '&')
-                    Add((string)null, string.Empty);
+                    Add(null, string.Empty);
             }
         }
     }
