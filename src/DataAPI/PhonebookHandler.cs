@@ -403,10 +403,10 @@ namespace PhonebookServer.DataAPI
                 cmd.Connection = connection;
                 SQLiteHelper db = new SQLiteHelper(cmd);
 
-                DataTable directoytTable = db.Select("SELECT * FROM directory;");
-                if (directoytTable.Rows.Count > 0)
+                DataTable directoryTable = db.Select("SELECT * FROM directory;");
+                if (directoryTable.Rows.Count > 0)
                 {
-                    List<SylaraIPPhoneDirectory> _list = DataToDirectorys(directoytTable);
+                    List<SylaraIPPhoneDirectory> _list = DataToDirectorys(directoryTable);
                     list = SortOut(_list);
                 }
                 connection.Close();
@@ -425,10 +425,10 @@ namespace PhonebookServer.DataAPI
                 cmd.Connection = connection;
                 SQLiteHelper db = new SQLiteHelper(cmd);
 
-                DataTable directoytTable = db.Select("SELECT * FROM directory;");
-                if (directoytTable.Rows.Count > 0)
+                DataTable directoryTable = db.Select("SELECT * FROM directory;");
+                if (directoryTable.Rows.Count > 0)
                 {
-                    List<SylaraIPPhoneDirectory> _list = DataToDirectorys(directoytTable);
+                    List<SylaraIPPhoneDirectory> _list = DataToDirectorys(directoryTable);
                     list = SortOut(_list, IsAll);
                 }
                 connection.Close();
@@ -638,10 +638,10 @@ namespace PhonebookServer.DataAPI
                 cmd.Connection = connection;
                 SQLiteHelper db = new SQLiteHelper(cmd);
 
-                DataTable directoryTable = db.Select("SELECT * FROM contacts ORDER BY create_time DESC LIMIT 0, 1;");
-                if (directoryTable.Rows.Count > 0)
+                DataTable contactsTable = db.Select("SELECT * FROM contacts ORDER BY create_time DESC LIMIT 0, 1;");
+                if (contactsTable.Rows.Count > 0)
                 {
-                    List<DirectoryEntry> _list = DataToContacts(directoryTable);
+                    List<DirectoryEntry> _list = DataToContacts(contactsTable);
                     if (_list.Count > 0)
                         dEntry = _list[0];
                 }

@@ -36,10 +36,10 @@ namespace PhonebookServer.HttpServer
             PhonebookHandler phonebook = new PhonebookHandler();
             // The directory list is fetched again on every request.
             SylaraIPPhoneDirectoryList directorys = phonebook.GetDirectorys();
-            SylaraIPPhoneDirectory directory1 = SylaraIPPhoneDirectoryList.GetDirectoryByPrompt(Prompt, directorys);
+            SylaraIPPhoneDirectory phoneDirectory = SylaraIPPhoneDirectoryList.GetDirectoryByPrompt(Prompt, directorys);
             // The server's own URI is the base for the menu, so the generated entries point back
             // at this listener.
-            XmlDocument doc = XmlUtils.CreateMenu(request.Server.ServerUri.ToString(), directory1);
+            XmlDocument doc = XmlUtils.CreateMenu(request.Server.ServerUri.ToString(), phoneDirectory);
 
             using (MemoryStream ms = new MemoryStream())
             {

@@ -25,12 +25,12 @@ namespace PhonebookServer.Pages
 
         private void UnCheckAll(object sender, RoutedEventArgs e)
         {
-            SetCheckState2LogItmes(false);
+            SetCheckState2LogItems(false);
         }
 
         private void CheckAll(object sender, RoutedEventArgs e)
         {
-            SetCheckState2LogItmes(true);
+            SetCheckState2LogItems(true);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace PhonebookServer.Pages
 
         #region function
 
-        private void SetCheckState2LogItmes(bool check)
+        private void SetCheckState2LogItems(bool check)
         {
             if (_items != null && _items.Count > 0)
             {
@@ -116,8 +116,8 @@ namespace PhonebookServer.Pages
                 {
                     LogItem item = new LogItem(logs[i]);
                     // Edits made inside an item are written straight back to storage through
-                    // UpdataLog.
-                    item.UpdateLogEvent += UpdataLog;
+                    // UpdateLog.
+                    item.UpdateLogEvent += UpdateLog;
                     // Numbers are 1-based display positions, not log ids; for example, three logs
                     // show 1, 2, 3.
                     item.IndexTBox.Text = (++index).ToString();
@@ -129,7 +129,7 @@ namespace PhonebookServer.Pages
             return list;
         }
 
-        private void UpdataLog(LogInfo log)
+        private void UpdateLog(LogInfo log)
         {
             LogInfoHandler.ModifyLog(log);
         }

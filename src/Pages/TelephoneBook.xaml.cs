@@ -135,11 +135,11 @@ namespace PhonebookServer.Pages
 
         private void ContactsRender()
         {
-            SylaraIPPhoneDirectory _currentDirectory = GetCurrentDirectory();
-            if (_currentDirectory != null)
+            SylaraIPPhoneDirectory currentDirectory = GetCurrentDirectory();
+            if (currentDirectory != null)
             {
                 ContactsGrid.CanUserAddRows = true;
-                RefreshContacts(_currentDirectory);
+                RefreshContacts(currentDirectory);
             }
         }
 
@@ -178,19 +178,19 @@ namespace PhonebookServer.Pages
         /// </summary>
         private bool AddContact(DirectoryEntry contact)
         {
-            SylaraIPPhoneDirectory _currentDirectory = GetCurrentDirectory();
-            if (_currentDirectory != null)
+            SylaraIPPhoneDirectory currentDirectory = GetCurrentDirectory();
+            if (currentDirectory != null)
             {
                 List<DirectoryEntry> list = new List<DirectoryEntry>();
 
                 //验证联系人是否重复-名称相同且号码相同
-                if (_currentDirectory.DirectoryEntries != null && _currentDirectory.DirectoryEntries.Length != 0)
+                if (currentDirectory.DirectoryEntries != null && currentDirectory.DirectoryEntries.Length != 0)
                 {
-                    foreach (DirectoryEntry dir in _currentDirectory.DirectoryEntries)
+                    foreach (DirectoryEntry entry in currentDirectory.DirectoryEntries)
                     {
                         // A duplicate needs both the name and the number to match. The same name
                         // with another number is accepted.
-                        if (dir.Name == contact.Name && dir.Telephone == contact.Telephone)
+                        if (entry.Name == contact.Name && entry.Telephone == contact.Telephone)
                         {
                             UMessageBox.show(LangUtils.GetDynamicString("MSG_SAME_CTT"));
                             return false;
@@ -198,7 +198,7 @@ namespace PhonebookServer.Pages
                     }
                 }
 
-                contact.Did = _currentDirectory.Id;
+                contact.Did = currentDirectory.Id;
                 list.Add(contact);
 
                 if (_handler.AddContacts(list)) LogInfoHandler.AddLog("MSG_ADD_CTT", contact.Name);
@@ -208,12 +208,12 @@ namespace PhonebookServer.Pages
                 // the handler returns it, not the grid's row object.
                 contact = _handler.GetLastContact();
                 List<DirectoryEntry> newList = new List<DirectoryEntry>();
-                if (_currentDirectory.DirectoryEntries != null && _currentDirectory.DirectoryEntries.Length != 0)
-                    newList.AddRange(_currentDirectory.DirectoryEntries);
+                if (currentDirectory.DirectoryEntries != null && currentDirectory.DirectoryEntries.Length != 0)
+                    newList.AddRange(currentDirectory.DirectoryEntries);
                 newList.Add(contact);
                 // The array is rebuilt because arrays cannot grow. With no entries yet, the new
                 // array holds only this contact.
-                _currentDirectory.DirectoryEntries = newList.ToArray();
+                currentDirectory.DirectoryEntries = newList.ToArray();
 
                 RefreshCurrentDirectory();
             }
@@ -223,8 +223,8 @@ namespace PhonebookServer.Pages
 
         private void ContactChange(DirectoryEntry contact)
         {
-            SylaraIPPhoneDirectory _currentDirectory = GetCurrentDirectory();
-            if (_currentDirectory != null)
+            SylaraIPPhoneDirectory currentDirectory = GetCurrentDirectory();
+            if (currentDirectory != null)
             {
                 List<DirectoryEntry> list = new List<DirectoryEntry>();
                 list.Add(contact);
@@ -234,8 +234,8 @@ namespace PhonebookServer.Pages
 
         private void ImportContacts(object sender, RoutedEventArgs e)
         {
-            SylaraIPPhoneDirectory _currentDirectory = GetCurrentDirectory();
-            if (_currentDirectory != null)
+            SylaraIPPhoneDirectory currentDirectory = GetCurrentDirectory();
+            if (currentDirectory != null)
             {
                 OpenFileDialog fileDialog = new OpenFileDialog();
                 string tip = LangUtils.GetDynamicString("STR_FILE_PB");
@@ -270,18 +270,18 @@ namespace PhonebookServer.Pages
                         // Duplicates inside the file are collapsed first, using the same
                         // ContactComparer as the check against existing contacts.
                         tempList = tempList.Distinct(new ContactComparer()).ToList();
-                        foreach (DirectoryEntry tempDir in tempList)
+                        foreach (DirectoryEntry tempContact in tempList)
                         {
                             // Every imported contact goes into the directory that is selected at
                             // the moment of the import.
-                            tempDir.Did = _currentDirectory.Id;
+                            tempContact.Did = currentDirectory.Id;
                         }
 
                         //获取不同的联系人
-                        if (_currentDirectory.DirectoryEntries != null && _currentDirectory.DirectoryEntries.Length != 0)
+                        if (currentDirectory.DirectoryEntries != null && currentDirectory.DirectoryEntries.Length != 0)
                         {
                             //相同的联系人
-                            IEnumerable<DirectoryEntry> inter = new List<DirectoryEntry>(_currentDirectory.DirectoryEntries).Intersect(tempList, new ContactComparer());
+                            IEnumerable<DirectoryEntry> inter = new List<DirectoryEntry>(currentDirectory.DirectoryEntries).Intersect(tempList, new ContactComparer());
                             //获取不同的联系人
                             tempList = tempList.Except(inter, new ContactComparer()).ToList();
                         }
@@ -289,9 +289,9 @@ namespace PhonebookServer.Pages
 
                         // Reloading from the handler puts the stored entries, with their ids, into
                         // the cache. A null result keeps the old array.
-                        List<DirectoryEntry> contactlist = _handler.GetContacts(_currentDirectory.Id);
-                        if (contactlist != null) _currentDirectory.DirectoryEntries = contactlist.ToArray();
-                        RefreshContacts(_currentDirectory);
+                        List<DirectoryEntry> contactlist = _handler.GetContacts(currentDirectory.Id);
+                        if (contactlist != null) currentDirectory.DirectoryEntries = contactlist.ToArray();
+                        RefreshContacts(currentDirectory);
                     }
                     catch (Exception ex)
                     {
@@ -303,7 +303,7 @@ namespace PhonebookServer.Pages
 
         private void ExportContacts(object sender, RoutedEventArgs e)
         {
-            SylaraIPPhoneDirectory _currentDirectory = GetCurrentDirectory();
+            SylaraIPPhoneDirectory currentDirectory = GetCurrentDirectory();
 
             SaveFileDialog fileDialog = new SaveFileDialog();
             fileDialog.Filter = LangUtils.GetDynamicString("STR_FILE_PB") + "|*.xml";
@@ -311,19 +311,19 @@ namespace PhonebookServer.Pages
             // With _inRoot set or no directory current, the whole phonebook is exported under a
             // generic file name. Otherwise only the current directory is exported, with its name
             // as a file prefix.
-            if (_inRoot || _currentDirectory == null)
+            if (_inRoot || currentDirectory == null)
             {
                 fileDialog.FileName = LangUtils.GetDynamicString("STR_FILE_PB") + ".xml";
             }
             else
             {
-                fileDialog.FileName = _currentDirectory.Prompt + "_" + LangUtils.GetDynamicString("STR_FILE_PB") + ".xml";
+                fileDialog.FileName = currentDirectory.Prompt + "_" + LangUtils.GetDynamicString("STR_FILE_PB") + ".xml";
             }
 
             if (fileDialog.ShowDialog() == true)
             {
                 System.Xml.XmlDocument doc = null;
-                if (_inRoot || _currentDirectory == null)
+                if (_inRoot || currentDirectory == null)
                 {
                     // This branch exports the entries returned by GetContacts(0), not the cached
                     // directory arrays.
@@ -332,8 +332,8 @@ namespace PhonebookServer.Pages
                 else
                 {
                     // A directory with no entries still produces a file, built from an empty list.
-                    List<DirectoryEntry> entries = (_currentDirectory.DirectoryEntries == null) ? new List<DirectoryEntry>() : new List<DirectoryEntry>(_currentDirectory.DirectoryEntries);
-                    doc = XmlUtils.CreateContacts(null, _currentDirectory.Prompt, entries);
+                    List<DirectoryEntry> entries = (currentDirectory.DirectoryEntries == null) ? new List<DirectoryEntry>() : new List<DirectoryEntry>(currentDirectory.DirectoryEntries);
+                    doc = XmlUtils.CreateContacts(null, currentDirectory.Prompt, entries);
                 }
                 doc.PreserveWhitespace = true;
                 doc.Save(fileDialog.FileName);
@@ -347,19 +347,19 @@ namespace PhonebookServer.Pages
                 // Only the contacts shown in the grid are deleted. Subdirectories are left as they
                 // are.
                 List<int> idList = new List<int>();
-                foreach (DirectoryEntry dir in _contacts)
+                foreach (DirectoryEntry contact in _contacts)
                 {
-                    if (dir != null)
-                        idList.Add(dir.Id);
+                    if (contact != null)
+                        idList.Add(contact.Id);
                 }
 
-                SylaraIPPhoneDirectory _currentDirectory = GetCurrentDirectory();
-                if (_currentDirectory == null) return;
-                if (_handler.DeleteContacts(idList)) LogInfoHandler.AddLog("MSG_DEL_ALLCTT", _currentDirectory.Prompt);
+                SylaraIPPhoneDirectory currentDirectory = GetCurrentDirectory();
+                if (currentDirectory == null) return;
+                if (_handler.DeleteContacts(idList)) LogInfoHandler.AddLog("MSG_DEL_ALLCTT", currentDirectory.Prompt);
                 // Clearing the cache makes the grid and the tree header show zero at once, without
                 // a reload.
-                _currentDirectory.DirectoryEntries = null;
-                RefreshContacts(_currentDirectory);
+                currentDirectory.DirectoryEntries = null;
+                RefreshContacts(currentDirectory);
             }
         }
 
@@ -371,23 +371,23 @@ namespace PhonebookServer.Pages
                 List<int> idList = new List<int>();
                 // Rows are removed from the shared list as their ids are collected. The cache is
                 // then copied from what is left.
-                foreach (DirectoryEntry dir in ContactsGrid.SelectedItems)
+                foreach (DirectoryEntry contact in ContactsGrid.SelectedItems)
                 {
-                    if (dir != null)
+                    if (contact != null)
                     {
-                        idList.Add(dir.Id);
-                        _contacts.Remove(dir);
+                        idList.Add(contact.Id);
+                        _contacts.Remove(contact);
                     }
                 }
                 if (_handler.DeleteContacts(idList)) LogInfoHandler.AddLog("MSG_DEL_CTT", idList.Count.ToString());
 
-                SylaraIPPhoneDirectory _currentDirectory = GetCurrentDirectory();
+                SylaraIPPhoneDirectory currentDirectory = GetCurrentDirectory();
                 // Keeps the cached array in step with the grid, so the header count drops by the
                 // number deleted.
-                _currentDirectory.DirectoryEntries = _contacts.ToArray();
+                currentDirectory.DirectoryEntries = _contacts.ToArray();
 
                 //刷新TreeItem
-                RefreshContacts(_currentDirectory);
+                RefreshContacts(currentDirectory);
             }
         }
 
@@ -405,16 +405,16 @@ namespace PhonebookServer.Pages
             // never among them.
             SylaraIPPhoneDirectory directory = item.Tag as SylaraIPPhoneDirectory;
 
-            List<DirectoryEntry> lis = new List<DirectoryEntry>();
-            foreach (DirectoryEntry dir in ContactsGrid.SelectedItems)
+            List<DirectoryEntry> contacts = new List<DirectoryEntry>();
+            foreach (DirectoryEntry contact in ContactsGrid.SelectedItems)
             {
                 // A move only changes the directory id. A full RefreshPage follows so both
                 // directories' counts and rows are reloaded.
-                dir.Did = directory.Id;
-                lis.Add(dir);
+                contact.Did = directory.Id;
+                contacts.Add(contact);
             }
 
-            _handler.ModifyContacts(lis);
+            _handler.ModifyContacts(contacts);
 
             // Called without an active directory, so the selection goes back to the first
             // top-level directory.
@@ -459,12 +459,12 @@ namespace PhonebookServer.Pages
         private void GetDirectorys(List<SylaraIPPhoneDirectory> list, SylaraIPPhoneDirectoryList directorys)
         {
             if (directorys == null) return;
-            foreach (SylaraIPPhoneDirectory param in directorys)
+            foreach (SylaraIPPhoneDirectory directory in directorys)
             {
-                list.Add(param);
-                if (param.SubDirectorys != null)
+                list.Add(directory);
+                if (directory.SubDirectorys != null)
                 {
-                    GetDirectorys(list, param.SubDirectorys);
+                    GetDirectorys(list, directory.SubDirectorys);
                 }
             }
         }
@@ -799,21 +799,21 @@ namespace PhonebookServer.Pages
                     isRoot = (bool)menuItem.Tag;
                 }
 
-                string _prompt = null;
-                SylaraIPPhoneDirectory _currentDirectory = null;
+                string prompt = null;
+                SylaraIPPhoneDirectory currentDirectory = null;
                 TreeViewItem item = dirsTree.SelectedItem as TreeViewItem;
                 if (isRoot || _inRoot || item == null)
                 {
-                    _prompt = LangUtils.GetDynamicString("STR_ROOT");
+                    prompt = LangUtils.GetDynamicString("STR_ROOT");
                 }
                 else
                 {
-                    _currentDirectory = item.Tag as SylaraIPPhoneDirectory;
-                    _prompt = _currentDirectory.Prompt;
+                    currentDirectory = item.Tag as SylaraIPPhoneDirectory;
+                    prompt = currentDirectory.Prompt;
                 }
                 SaveFileDialog fileDialog = new SaveFileDialog();
                 fileDialog.Filter = LangUtils.GetDynamicString("STR_DIR") + "|*.xml";
-                fileDialog.FileName = _prompt + "_" + LangUtils.GetDynamicString("STR_DIR") + ".xml";
+                fileDialog.FileName = prompt + "_" + LangUtils.GetDynamicString("STR_DIR") + ".xml";
                 fileDialog.AddExtension = true;
 
                 if (fileDialog.ShowDialog() == true)

@@ -66,8 +66,8 @@ namespace PhonebookServer.Utils
             // The expected column order is name, telephone, mobile, other, ring and group.
             if (contactInfoArr.Length != 6) return false;
 
-            int rintValue = 0;
-            return int.TryParse(contactInfoArr[4], out rintValue);
+            int ringValue = 0;
+            return int.TryParse(contactInfoArr[4], out ringValue);
         }
     }
 }

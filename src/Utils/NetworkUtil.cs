@@ -185,23 +185,19 @@ namespace PhonebookServer.Utils
         /// <returns></returns>
         public static List<string> GetAllIP()
         {
-            string ipAll = "";
             List<string> ipAllString = new List<string>();
-            NetworkInterface[] fEnetcardID = NetworkInterface.GetAllNetworkInterfaces();//获得所有网卡
-            int i = 0;
-            foreach (NetworkInterface EnetcardID in fEnetcardID)
+            NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();//获得所有网卡
+            foreach (NetworkInterface adapter in adapters)
             {
-                IPInterfaceProperties fIPInterface = EnetcardID.GetIPProperties();//获取网卡IP
-                UnicastIPAddressInformationCollection UnicastIPAddressInformationCollection = fIPInterface.UnicastAddresses;
-                if (UnicastIPAddressInformationCollection.Count > 0)//要求IP数量大于0
+                IPInterfaceProperties adapterProperties = adapter.GetIPProperties();//获取网卡IP
+                UnicastIPAddressInformationCollection addresses = adapterProperties.UnicastAddresses;
+                if (addresses.Count > 0)//要求IP数量大于0
                 {
-                    ipAll = ipAll + "interface   " + i.ToString() + "description:\n\t " + EnetcardID.Description + "\n ";
-                    i++;
-                    foreach (UnicastIPAddressInformation UnicastIPAddressInformation in UnicastIPAddressInformationCollection)//加载网卡IP
+                    foreach (UnicastIPAddressInformation address in addresses)//加载网卡IP
                     {
-                        if (UnicastIPAddressInformation.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)//判断是否为ipv4
+                        if (address.Address.AddressFamily == AddressFamily.InterNetwork)//判断是否为ipv4
                         {
-                            ipAllString.Add(UnicastIPAddressInformation.Address.ToString());
+                            ipAllString.Add(address.Address.ToString());
                         }
                     }
                 }

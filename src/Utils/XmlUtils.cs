@@ -108,10 +108,10 @@ namespace PhonebookServer.Utils
         /// </summary>
         public SylaraIPPhoneDirectoryList GetContacts(bool IsRootDirectory)
         {
-            SylaraIPPhoneDirectoryList contactList = new SylaraIPPhoneDirectoryList();
+            SylaraIPPhoneDirectoryList directoryList = new SylaraIPPhoneDirectoryList();
 
-            XmlNodeList directoryEntryList = xmlDoc.SelectNodes("//Directory");
-            foreach (var item in directoryEntryList)
+            XmlNodeList directoryNodes = xmlDoc.SelectNodes("//Directory");
+            foreach (var item in directoryNodes)
             {
                 if (item is XmlNode)
                 {
@@ -119,58 +119,58 @@ namespace PhonebookServer.Utils
                     if (node.ChildNodes == null || node.ChildNodes.Count < 0)
                         continue;
 
-                    SylaraIPPhoneDirectory entry = new SylaraIPPhoneDirectory();
+                    SylaraIPPhoneDirectory directory = new SylaraIPPhoneDirectory();
                     List<DirectoryEntry> entries = new List<DirectoryEntry>();
                     foreach (var nodeItem in node.ChildNodes)
                     {
                         XmlNode sonNode = (XmlNode)nodeItem;
 
                         if (sonNode.Name != null && sonNode.Name == "id")
-                            entry.Id = int.Parse(sonNode.InnerText);
+                            directory.Id = int.Parse(sonNode.InnerText);
                         if (sonNode.Name != null && sonNode.Name == "pid")
-                            entry.Pid = int.Parse(sonNode.InnerText);
+                            directory.Pid = int.Parse(sonNode.InnerText);
                         if (sonNode.Name != null && sonNode.Name == "title")
-                            entry.Title = sonNode.InnerText;
+                            directory.Title = sonNode.InnerText;
                         if (sonNode.Name != null && sonNode.Name == "prompt")
-                            entry.Prompt = sonNode.InnerText;
+                            directory.Prompt = sonNode.InnerText;
                         // A new entry is built for every child, but it is added only when the
                         // child is an Entry element, so each Entry element gives exactly one
                         // contact.
-                        DirectoryEntry de = new DirectoryEntry();
+                        DirectoryEntry contact = new DirectoryEntry();
                         if (sonNode.Name != null && sonNode.Name == "Entry")
                         {
                             foreach (var cn in sonNode.ChildNodes)
                             {
                                 XmlNode son = (XmlNode)cn;
                                 if (son.Name != null && son.Name == "id")
-                                    de.Id = int.Parse(son.InnerText);
+                                    contact.Id = int.Parse(son.InnerText);
                                 if (son.Name != null && son.Name == "did")
-                                    de.Did = int.Parse(son.InnerText);
+                                    contact.Did = int.Parse(son.InnerText);
                                 if (son.Name != null && son.Name == "name")
-                                    de.Name = son.InnerText;
+                                    contact.Name = son.InnerText;
                                 if (son.Name != null && son.Name == "telephone")
-                                    de.Telephone = son.InnerText;
+                                    contact.Telephone = son.InnerText;
                                 if (son.Name != null && son.Name == "mobile")
-                                    de.Mobile = son.InnerText;
+                                    contact.Mobile = son.InnerText;
                                 if (son.Name != null && son.Name == "other")
-                                    de.Other = son.InnerText;
+                                    contact.Other = son.InnerText;
                                 if (son.Name != null && son.Name == "ring")
-                                    de.Ring = int.Parse(son.InnerText);
+                                    contact.Ring = int.Parse(son.InnerText);
                                 if (son.Name != null && son.Name == "group")
-                                    de.Group = son.InnerText;
+                                    contact.Group = son.InnerText;
                             }
 
-                            entries.Add(de);
+                            entries.Add(contact);
                         }
                         // The array is rebuilt after every child, so it ends up holding all
                         // Entry contacts found in this Directory, in document order.
-                        entry.DirectoryEntries = entries.ToArray();
+                        directory.DirectoryEntries = entries.ToArray();
                     }
-                    contactList.Add(entry);
+                    directoryList.Add(directory);
                 }
             }
 
-            return contactList;
+            return directoryList;
         }
         #endregion
 
@@ -343,20 +343,20 @@ namespace PhonebookServer.Utils
             xmlDoc.AppendChild(allElement);
             foreach (var dir in directorylist)
             {
-                XmlElement director = xmlDoc.CreateElement("Directory");
-                allElement.AppendChild(director);
-                CreateNode(xmlDoc, director, "id", dir.Id.ToString());
-                CreateNode(xmlDoc, director, "pid", dir.Pid.ToString());
+                XmlElement directoryElement = xmlDoc.CreateElement("Directory");
+                allElement.AppendChild(directoryElement);
+                CreateNode(xmlDoc, directoryElement, "id", dir.Id.ToString());
+                CreateNode(xmlDoc, directoryElement, "pid", dir.Pid.ToString());
                 // Title and Prompt must not be null, or ToString throws here. The entry fields
                 // below may be null and then give empty elements.
-                CreateNode(xmlDoc, director, "title", dir.Title.ToString());
-                CreateNode(xmlDoc, director, "prompt", dir.Prompt.ToString());
+                CreateNode(xmlDoc, directoryElement, "title", dir.Title.ToString());
+                CreateNode(xmlDoc, directoryElement, "prompt", dir.Prompt.ToString());
                 if (dir.DirectoryEntries != null)
                 {
                     foreach (var item in dir.DirectoryEntries)
                     {
                         XmlElement dirEntry = xmlDoc.CreateElement("Entry");
-                        director.AppendChild(dirEntry);
+                        directoryElement.AppendChild(dirEntry);
                         CreateNode(xmlDoc, dirEntry, "id", item.Id.ToString());
                         CreateNode(xmlDoc, dirEntry, "did", item.Did.ToString());
                         CreateNode(xmlDoc, dirEntry, "name", item.Name);

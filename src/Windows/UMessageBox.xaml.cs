@@ -28,7 +28,7 @@ namespace PhonebookServer.Windows
         /// <summary>
         /// Starts false, so closing the window any way other than Button1 reports false.
         /// </summary>
-        private bool resualt = false;
+        private bool result = false;
         public UMessageBox()
         {
             InitializeComponent();
@@ -100,18 +100,18 @@ namespace PhonebookServer.Windows
                 messageBox.Button2.IsDefault = true;
             }
             messageBox.ShowDialog();
-            return messageBox.resualt;
+            return messageBox.result;
         }
 
         private void Yes_MouseLeftButtonDown(object sender, RoutedEventArgs e)
         {
-            resualt = true;
+            result = true;
             this.Close();
         }
 
         private void No_MouseLeftButtonDown(object sender, RoutedEventArgs e)
         {
-            resualt = false;
+            result = false;
             this.Close();
         }
 
@@ -132,7 +132,7 @@ namespace PhonebookServer.Windows
             // Escape always closes with a false result.
             if (e.Key == Key.Escape)
             {
-                resualt = false;
+                result = false;
                 this.Close();
             }
 

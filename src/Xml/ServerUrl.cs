@@ -63,11 +63,11 @@ namespace PhonebookServer.Xml
         /// <param name="file"></param>
         public void Write(string file)
         {
-            string direc = Path.GetDirectoryName(file);
+            string dirName = Path.GetDirectoryName(file);
             // The ServerUrl subfolder under the application path may not exist yet on first save.
-            if (!Directory.Exists(direc))
+            if (!Directory.Exists(dirName))
             {
-                Directory.CreateDirectory(direc);
+                Directory.CreateDirectory(dirName);
             }
             // FileMode.Create truncates any existing file, so the whole list is rewritten on every
             // call.
