@@ -6,6 +6,7 @@ using PhonebookServer.Windows;
 using System;
 using System.Configuration;
 using System.Globalization;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -84,8 +85,8 @@ namespace PhonebookServer.Pages
             {
                 int port = 0;
                 // Empty text, a sign or a decimal point fails the parse, so the start button stays
-                // disabled. The upper bound 65535 is the largest TCP port number.
-                if (!int.TryParse(currentBox.Text, NumberStyles.None, CultureInfo.InvariantCulture, out port) || port > 65535)
+                // disabled. The upper bound is the largest TCP port number.
+                if (!int.TryParse(currentBox.Text, NumberStyles.None, CultureInfo.InvariantCulture, out port) || port > IPEndPoint.MaxPort)
                 {
                     // A rejected insertion is cut back out of the text. A rejected deletion leaves
                     // the text as it is, and the whole text is selected instead.

@@ -205,11 +205,11 @@ namespace PhonebookServer.Utils
                     titleElement.InnerText = "Root Menu";
                     foreach (SylaraIPPhoneDirectory directoryItem in directorys)
                     {
-                        string type = "Contacts";
+                        string type = FileType.CONTACTS;
                         // A directory with subdirectories links to another menu; any other
                         // directory links straight to its contact list.
                         if (directoryItem.SubDirectorys != null && directoryItem.SubDirectorys.Count > 0)
-                            type = "Menu";
+                            type = FileType.MENU;
                         XmlElement node = CreateMenuItem(srvUri, xmlDoc, directoryItem.Prompt, type);
                         rootElement.AppendChild(node);
                     }
@@ -226,7 +226,7 @@ namespace PhonebookServer.Utils
                         // subdirectories, so a node can hold both contacts and children.
                         if (phoneDirectory.DirectoryEntries != null && phoneDirectory.DirectoryEntries.Length > 0)
                         {
-                            XmlElement node = CreateMenuItem(srvUri, xmlDoc, phoneDirectory.Prompt, "Contacts");
+                            XmlElement node = CreateMenuItem(srvUri, xmlDoc, phoneDirectory.Prompt, FileType.CONTACTS);
                             rootElement.AppendChild(node);
                         }
 
@@ -234,9 +234,9 @@ namespace PhonebookServer.Utils
                         {
                             foreach (SylaraIPPhoneDirectory directoryItem in phoneDirectory.SubDirectorys)
                             {
-                                string type = "Contacts";
+                                string type = FileType.CONTACTS;
                                 if (directoryItem.SubDirectorys != null && directoryItem.SubDirectorys.Count > 0)
-                                    type = "Menu";
+                                    type = FileType.MENU;
                                 XmlElement node = CreateMenuItem(srvUri, xmlDoc, directoryItem.Prompt, type);
                                 rootElement.AppendChild(node);
                             }
