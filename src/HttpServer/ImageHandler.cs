@@ -62,7 +62,7 @@ namespace PhonebookServer.HttpServer
         ImageRequest _imgRequest = null;
 
         /// <summary>
-        /// BOM  bytes munually defined
+        /// UTF-8 BOM bytes
         /// </summary>
         byte[] bomBytes = new byte[] { 0xEF, 0xBB, 0xBF };
 
@@ -85,7 +85,7 @@ namespace PhonebookServer.HttpServer
         #region Process Request
 
         /// <summary>
-        /// Parse Http Reques Paramterer.
+        /// Parse the HTTP request parameters.
         /// </summary>
         void ParseRequest()
         {

@@ -70,7 +70,7 @@ namespace PhonebookServer.Log
             log.Content = message;
             // metaModel writes at once on the caller's thread. Otherwise the line is queued and
             // the worker is nudged.
-            if (metaModel == true)
+            if (metaModel)
                 Record(log, metaModel);
             else
             {
