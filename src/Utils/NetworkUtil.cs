@@ -191,14 +191,11 @@ namespace PhonebookServer.Utils
             {
                 IPInterfaceProperties adapterProperties = adapter.GetIPProperties();//获取网卡IP
                 UnicastIPAddressInformationCollection addresses = adapterProperties.UnicastAddresses;
-                if (addresses.Count > 0)//要求IP数量大于0
+                foreach (UnicastIPAddressInformation address in addresses)//加载网卡IP
                 {
-                    foreach (UnicastIPAddressInformation address in addresses)//加载网卡IP
+                    if (address.Address.AddressFamily == AddressFamily.InterNetwork)//判断是否为ipv4
                     {
-                        if (address.Address.AddressFamily == AddressFamily.InterNetwork)//判断是否为ipv4
-                        {
-                            ipAllString.Add(address.Address.ToString());
-                        }
+                        ipAllString.Add(address.Address.ToString());
                     }
                 }
             }
